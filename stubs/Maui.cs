@@ -55,16 +55,10 @@ namespace Microsoft.Maui
         public virtual Task<IImageSourceServiceResult<Drawable>?> GetDrawableAsync(IImageSource imageSource, Context context,
             CancellationToken cancellationToken = default)
         {
-            IImageSourceServiceResult<Drawable>? result = null;
-            if (imageSource is IFileImageSource { IsEmpty: false } fileImageSource && File.Exists(fileImageSource.File))
-            {
-                using var stream = File.OpenRead(fileImageSource.File);
-                if (PlatformInterop.Decode(stream) is { } drawable)
-                {
-                    result = new ImageSourceServiceResult(drawable);
-                }
-            }
-            return Task.FromResult(result);
+            var drawable = imageSource is IFileImageSource { IsEmpty: false } fileImageSource
+                ? PlatformInterop.DecodeFile(fileImageSource.File)
+                : null;
+            return Task.FromResult<IImageSourceServiceResult<Drawable>?>(drawable == null ? null : new ImageSourceServiceResult(drawable));
         }
 
         public virtual Task<IImageSourceServiceResult?> LoadDrawableAsync(IImageSource imageSource, ImageView imageView,

@@ -14,10 +14,13 @@ public static class PlatformInterop
     public static void LoadImageFromStream(ImageView imageView, Stream? stream, IImageLoaderCallback callback) =>
         Show(imageView, Decode(stream), callback);
 
-    public static void LoadImageFromFile(ImageView imageView, string file, IImageLoaderCallback callback)
+    public static void LoadImageFromFile(ImageView imageView, string file, IImageLoaderCallback callback) =>
+        Show(imageView, DecodeFile(file), callback);
+
+    internal static Drawable? DecodeFile(string file)
     {
         using var stream = File.Exists(file) ? File.OpenRead(file) : null;
-        Show(imageView, Decode(stream), callback);
+        return Decode(stream);
     }
 
     internal static Drawable? Decode(Stream? stream)
