@@ -82,6 +82,7 @@ public class FileImageSourceServiceTests : IDisposable
 
         Assert.NotNull(await _service.LoadDrawableAsync(new FileImageSource { File = "asset.png" }, view));
         Assert.Equal(Png("app/assets/asset.png"), view.Drawable!.Data);
+        File.Open(Path.Combine(_root, "app/assets/asset.png"), FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
     }
 
     [Fact]

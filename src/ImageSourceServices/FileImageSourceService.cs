@@ -114,10 +114,11 @@ public class FileImageSourceService : Microsoft.Maui.FileImageSourceService
                     file = Utils.GetFile(fileImageSource);
                     if (!File.Exists(file))
                     {
-                        // This stream is handed to the loader and is not disposed here; it may be
-                        // null if nothing matched.
+                        // This stream is handed to the loader and disposed once the load has
+                        // finished; it may be null if nothing matched.
                         Stream? res = Utils.GetResourceOrAsset(fileImageSource.File);
                         Utils.LoadImageFromStream(imageView, res, imageLoaderResult);
+                        imageLoaderResult.Result.ContinueWith(_ => res?.Dispose(), TaskContinuationOptions.ExecuteSynchronously);
                         return imageLoaderResult.Result;
                     }
                 }
